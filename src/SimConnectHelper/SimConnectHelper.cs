@@ -401,8 +401,8 @@ namespace SimConnectHelper
                 // more print three digits.
                 string szWind = lDirection.ToString("000") + sustained.ToString("00") + "G" + gusting.ToString("00") + "KT ";
                 DateTime currentDate = DateTime.UtcNow;
-                var szDateGlob = currentDate.ToString("ddhhmm");
-                // Produces "GLOB <ddhhmm> <wind> <remaining tokens> ".
+                var szDateGlob = currentDate.ToString("ddHHmm");
+                // Produces "GLOB <ddHHmm> <wind> <remaining tokens> ", the day-time group on the 24-hour clock.
                 string newMETAR = "GLOB " + szDateGlob + " " + InsertWindToMETAR(szWind) + " ";
                 newMETAR = newMETAR.Replace("%VIS%", GetVisibilitySetting(ftVis));
                 SetWeatherMETAR(newMETAR);
