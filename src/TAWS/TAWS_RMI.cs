@@ -453,10 +453,10 @@ namespace TAWS
             for (int i = 0; i < fmodes.Length; i++) { fmodes[i] = FUNCTION_MODE.NORM; }
             groundtiles = new SIMCONNECT_RECV_GROUND_INFO[(int)totalElevationBlocks];
             SDL_ttf.TTF_Init();
-            font32 = SDL_ttf.TTF_OpenFont("Fonts\\OpenSans-Bold.ttf", 32);
-            font16 = SDL_ttf.TTF_OpenFont("Fonts\\OpenSans-Bold.ttf", 16);
-            font22 = SDL_ttf.TTF_OpenFont("Fonts\\OpenSans-Bold.ttf", 22);
-            font28 = SDL_ttf.TTF_OpenFont("Fonts\\OpenSans-Bold.ttf", 22);
+            font32 = SDL_ttf.TTF_OpenFont("Fonts/OpenSans-Bold.ttf", 32);
+            font16 = SDL_ttf.TTF_OpenFont("Fonts/OpenSans-Bold.ttf", 16);
+            font22 = SDL_ttf.TTF_OpenFont("Fonts/OpenSans-Bold.ttf", 22);
+            font28 = SDL_ttf.TTF_OpenFont("Fonts/OpenSans-Bold.ttf", 22);
             screensize.x = 0;
             screensize.y = 0;
 
@@ -490,20 +490,20 @@ namespace TAWS
             SDL.SDL_GL_SetAttribute(SDL.SDL_GLattr.SDL_GL_MULTISAMPLESAMPLES, 4);
             SDL.SDL_CreateWindowAndRenderer(512, 512, (SDL.SDL_WindowFlags)WindowsFlags, out pwin, out prenderer);
             SDL.SDL_SetWindowTitle(pwin, "SIX-TAWS");
-            IntPtr handle = SDL.SDL_LoadBMP("images\\TAWS-icon.bmp");
+            IntPtr handle = SDL.SDL_LoadBMP("images/TAWS-icon.bmp");
             SDL.SDL_SetWindowIcon(pwin, handle);
             #region bitmaps
             try
             {
-                using (Bitmap bezel = new Bitmap("images\\Bezel_SIX.png"))
+                using (Bitmap bezel = new Bitmap("images/Bezel_SIX.png"))
                 {
                     pbezel = SDL_Helper.SDL2_Helper.CSBitmapToSDLTexture(bezel, prenderer);
                 }
-                using (Bitmap rose = new Bitmap("images\\CompassHeading3.png"))
+                using (Bitmap rose = new Bitmap("images/CompassHeading3.png"))
                 {
                     prose = SDL_Helper.SDL2_Helper.CSBitmapToSDLTexture(rose, prenderer);
                 }
-                using (Bitmap top = new Bitmap("images\\pointer.png"))
+                using (Bitmap top = new Bitmap("images/pointer.png"))
                 {
                     ptop = SDL_Helper.SDL2_Helper.CSBitmapToSDLTexture(top, prenderer);
                 }
@@ -539,15 +539,15 @@ namespace TAWS
                 {
                     brg2_green = SDL_Helper.SDL2_Helper.CSBitmapToSDLTexture(brg2, prenderer);
                 }
-                using (Bitmap brg1 = new Bitmap("images\\planemark.png"))
+                using (Bitmap brg1 = new Bitmap("images/planemark.png"))
                 {
                     marker = SDL_Helper.SDL2_Helper.CSBitmapToSDLTexture(brg1, prenderer);
                 }
-                using (Bitmap pp = new Bitmap("images\\PullUp.png"))
+                using (Bitmap pp = new Bitmap("images/PullUp.png"))
                 {
                     pullup = SDL_Helper.SDL2_Helper.CSBitmapToSDLTexture(pp, prenderer);
                 }
-                using (Bitmap pp = new Bitmap("images\\Caution.png"))
+                using (Bitmap pp = new Bitmap("images/Caution.png"))
                 {
                     caution = SDL_Helper.SDL2_Helper.CSBitmapToSDLTexture(pp, prenderer);
                 }
