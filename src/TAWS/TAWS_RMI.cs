@@ -473,6 +473,8 @@ namespace TAWS
         {
             SDL.SDL_SetWindowPosition(pwin, Properties.Settings.Default.ST3400pos.X, Properties.Settings.Default.ST3400pos.Y);
             SDL.SDL_SetWindowSize(pwin, Properties.Settings.Default.ST3400pos.Width, Properties.Settings.Default.ST3400pos.Height);
+            Left = Properties.Settings.Default.ST3400pos.X;
+            Top = Properties.Settings.Default.ST3400pos.Y;
             screensize.w = Properties.Settings.Default.ST3400pos.Width;
             screensize.h = Properties.Settings.Default.ST3400pos.Height;
             xAspect = screensize.w / 512f;
