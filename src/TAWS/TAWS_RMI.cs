@@ -87,7 +87,7 @@ namespace TAWS
         private int viewmode;
         private float brg1_value = 0f;
         private float brg2_value = 0f;
-        private enum TAWS_Buttons : int { TERR, TOPO, TFC, AUX, M, RMI, BRG1, BRG2, VUE, UP, DOWN};
+        internal enum TAWS_Buttons : int { TERR, TOPO, TFC, AUX, M, RMI, BRG1, BRG2, VUE, UP, DOWN};
 
         public static bool running = false;
         private OpMode mode = OpMode.TEST;

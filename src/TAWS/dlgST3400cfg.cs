@@ -18,7 +18,7 @@ namespace TAWS
         /// window on top meanwhile.
         /// </summary>
         public static bool Loaded = false;
-        private static readonly string[] ButtonNames = { "TERR", "TOPO", "TFC", "AUX", "M", "RMI", "BRG1", "BRG2", "VUE", "UP", "DOWN" };
+        private static readonly string[] ButtonNames = Enum.GetNames(typeof(TAWS_RMI.TAWS_Buttons));
         private string cfgfile = Application.CommonAppDataPath + "\\TAWS.cfg";
         private string[] lines = new string[16];
 

@@ -25,7 +25,6 @@ namespace TAWS.Tests
         public static readonly string SimFile = Path.Combine(Dir, "sim.txt");
         public static readonly string StickFile = Path.Combine(Dir, "sticks.txt");
         public static readonly string CfgFile = Application.CommonAppDataPath + "\\TAWS.cfg";
-        static readonly string[] Buttons = { "TERR", "TOPO", "TFC", "AUX", "M", "RMI", "BRG1", "BRG2", "VUE", "UP", "DOWN" };
 
         /// <summary>In flight near PANC, avionics on, heading north.</summary>
         public static readonly string[] Flight =
@@ -166,7 +165,7 @@ namespace TAWS.Tests
         /// <summary>Clicks the middle of an on-screen button, scaled to the window.</summary>
         public void Press(string button)
         {
-            var r = Get<System.Collections.Generic.List<System.Drawing.Rectangle>>("hotspots")[Array.IndexOf(Buttons, button)];
+            var r = Get<System.Collections.Generic.List<System.Drawing.Rectangle>>("hotspots")[(int)Enum.Parse(typeof(TAWS_RMI.TAWS_Buttons), button)];
             float aspect = Get<float>("xAspect");
             Click((int)((r.X + r.Width / 2) * aspect), (int)((r.Y + r.Height / 2) * aspect));
         }
