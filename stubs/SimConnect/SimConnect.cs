@@ -91,6 +91,7 @@ namespace LockheedMartin.Prepar3D.SimConnect
 		readonly Queue<SIMCONNECT_RECV> replies = new Queue<SIMCONNECT_RECV>();
 		readonly Dictionary<int, List<string>> datums = new Dictionary<int, List<string>>();
 		readonly Dictionary<int, Type> structs = new Dictionary<int, Type>();
+		static readonly MethodInfo wndProc = typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic);
 		bool quit;
 
 		public SimConnect(string szName, IntPtr hWnd, uint UserEventWin32, WaitHandle hEventHandle, uint ConfigIndex)
@@ -111,7 +112,6 @@ namespace LockheedMartin.Prepar3D.SimConnect
 				// A message is already on its way when the queue held something.
 				if (replies.Count > 1) return;
 			}
-			MethodInfo wndProc = typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic);
 			window.BeginInvoke((MethodInvoker)delegate { wndProc.Invoke(window, new object[] { message }); });
 		}
 
@@ -142,15 +142,17 @@ namespace LockheedMartin.Prepar3D.SimConnect
 			return null;
 		}
 
+		/// <summary>Whether a line is the Name=value line of this name.</summary>
+		static bool Names(string line, string name)
+		{
+			int eq = line.IndexOf('=');
+			return eq > 0 && string.Equals(line.Substring(0, eq).Trim(), name, StringComparison.OrdinalIgnoreCase);
+		}
+
 		static string Value(string[] lines, string name)
 		{
-			foreach (string line in lines)
-			{
-				int eq = line.IndexOf('=');
-				if (eq > 0 && string.Equals(line.Substring(0, eq).Trim(), name, StringComparison.OrdinalIgnoreCase))
-					return line.Substring(eq + 1).Trim();
-			}
-			return null;
+			string line = lines.FirstOrDefault(l => Names(l, name));
+			return line == null ? null : line.Substring(line.IndexOf('=') + 1).Trim();
 		}
 
 		/// <summary>Writes each Name=value pair over its line, or adds the line.</summary>
@@ -161,7 +163,7 @@ namespace LockheedMartin.Prepar3D.SimConnect
 			List<string> output = lines.ToList();
 			for (int i = 0; i < pairs.Length; i += 2)
 			{
-				int at = output.FindIndex(l => l.Split('=')[0].Trim().Equals(pairs[i], StringComparison.OrdinalIgnoreCase));
+				int at = output.FindIndex(l => Names(l, pairs[i]));
 				string line = pairs[i] + "=" + pairs[i + 1];
 				if (at < 0) output.Add(line); else output[at] = line;
 			}
@@ -220,16 +222,20 @@ namespace LockheedMartin.Prepar3D.SimConnect
 			Write(pairs.ToArray());
 		}
 
+		/// <summary>The TERRAIN boxes: lat1, lon1, lat2, lon2, feet.</summary>
+		static double[][] Terrain(string[] lines)
+		{
+			return lines.Where(l => Names(l, "TERRAIN"))
+				.Select(l => l.Substring(l.IndexOf('=') + 1).Split(',').Select(s => double.Parse(s, CultureInfo.InvariantCulture)).ToArray())
+				.ToArray();
+		}
+
 		/// <summary>The ground in feet at a point: the highest TERRAIN box that holds it, else 0.</summary>
-		static double Ground(string[] lines, double lat, double lon)
+		static double Ground(double[][] boxes, double lat, double lon)
 		{
 			double ground = 0;
-			foreach (string line in lines)
+			foreach (double[] b in boxes)
 			{
-				int eq = line.IndexOf('=');
-				if (eq < 0 || !line.Substring(0, eq).Trim().Equals("TERRAIN", StringComparison.OrdinalIgnoreCase))
-					continue;
-				double[] b = line.Substring(eq + 1).Split(',').Select(s => double.Parse(s, CultureInfo.InvariantCulture)).ToArray();
 				if (lat >= Math.Min(b[0], b[2]) && lat <= Math.Max(b[0], b[2])
 					&& lon >= Math.Min(b[1], b[3]) && lon <= Math.Max(b[1], b[3]))
 					ground = Math.Max(ground, b[4]);
@@ -244,13 +250,14 @@ namespace LockheedMartin.Prepar3D.SimConnect
 		{
 			string[] lines = ReadLines();
 			if (lines == null) return;
+			double[][] boxes = Terrain(lines);
 			object[] data = new object[dwGridWidth * dwGridHeight];
 			for (int r = 0; r < dwGridHeight; r++)
 				for (int c = 0; c < dwGridWidth; c++)
 				{
 					double lat = minLat + (maxLat - minLat) * r / (dwGridHeight - 1);
 					double lon = minLon + (maxLon - minLon) * c / (dwGridWidth - 1);
-					data[r * dwGridWidth + c] = new SIMCONNECT_DATA_GROUND_INFO { fAlt = Ground(lines, lat, lon) };
+					data[r * dwGridWidth + c] = new SIMCONNECT_DATA_GROUND_INFO { fAlt = Ground(boxes, lat, lon) };
 				}
 			Reply(new SIMCONNECT_RECV_GROUND_INFO { dwRequestID = Convert.ToUInt32(RequestID), rgData = data });
 		}
