@@ -51,11 +51,11 @@ namespace System.Speech.Synthesis
 		{
 			foreach (PromptBuilder pb in prompts.GetConsumingEnumerable())
 			{
-				string voice = pb.Gender == VoiceGender.Female ? "female" : "male";
-				Console.WriteLine("SPEAK " + voice + ": " + pb.Text);
+				bool female = pb.Gender == VoiceGender.Female;
+				Console.WriteLine("SPEAK " + (female ? "female" : "male") + ": " + pb.Text);
 				ProcessStartInfo psi = new ProcessStartInfo("espeak-ng")
 				{
-					Arguments = (voice == "female" ? "-v en+f3 \"" : "-v en+m3 \"") + pb.Text.Replace("\"", "") + "\"",
+					Arguments = (female ? "-v en+f3" : "-v en+m3") + " \"" + pb.Text.Replace("\"", "") + "\"",
 					UseShellExecute = false,
 					RedirectStandardError = true
 				};
