@@ -141,7 +141,8 @@ namespace TAWS.Tests
             File.Replace(SimFile + ".new", SimFile, null);
         }
 
-        [DllImport("SDL2", CallingConvention = CallingConvention.Cdecl)]
+        // The library's own name: the SDL2 stand-in's dllmap does not apply to this assembly.
+        [DllImport("libSDL2-2.0.so.0", CallingConvention = CallingConvention.Cdecl)]
         static extern int SDL_PushEvent(ref SDL.SDL_Event e);
 
         public static void Push(SDL.SDL_Event e)
