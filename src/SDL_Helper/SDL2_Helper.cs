@@ -14,7 +14,8 @@ namespace SDL_Helper
 		const int SWP_SHOWWINDOW = 0x0040;
 		const int SWP_NOREPOSITION = 0x0200;
 
-		[DllImport("kernel32.dll")]
+		// CopyMemory is a macro over kernel32's RtlMoveMemory export, not an export of its own.
+		[DllImport("kernel32.dll", EntryPoint = "RtlMoveMemory")]
 		public static extern void CopyMemory(IntPtr dest, IntPtr src, uint count);
 
 		[DllImport("user32.dll")]
@@ -138,9 +139,9 @@ namespace SDL_Helper
 		}
 
 		public static void SetWindowOnTop(IntPtr win) {
-			// The version field is not filled in here, unlike in GethWnd, so SDL may refuse the
-			// query and leave the handle zero.
 			SDL.SDL_SysWMinfo info = new SDL.SDL_SysWMinfo();
+			// SDL_GetWindowWMInfo requires the version field to be filled in before the call.
+			SDL.SDL_VERSION(out info.version);
 			SDL.SDL_GetWindowWMInfo(win, ref info);
 			IntPtr hwndTemp = info.info.win.window;
 			// Passing 0 as the insert-after handle puts the window at the top of the Z order; the
