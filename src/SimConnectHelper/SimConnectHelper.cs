@@ -247,7 +247,7 @@ namespace SimConnectHelper
                 SimObject.RegisterDataDefineStruct<SimConnectEnums.HeadingIndicator>(SimConnectEnums.DEFINITIONS.HEADING_INDICATOR);
 
                 SimObject.AddToDataDefinition(SimConnectEnums.DEFINITIONS.ALTIMETER_SETTING, "KOHLSMAN SETTING HG", "inHg", SIMCONNECT_DATATYPE.FLOAT64, 0.0f, SimConnect.SIMCONNECT_UNUSED);
-                SimObject.RegisterDataDefineStruct<SimConnectEnums.HeadingIndicator>(SimConnectEnums.DEFINITIONS.ALTIMETER_SETTING);
+                SimObject.RegisterDataDefineStruct<SimConnectEnums.BaroPressure>(SimConnectEnums.DEFINITIONS.ALTIMETER_SETTING);
 
                 SimObject.AddToDataDefinition(SimConnectEnums.DEFINITIONS.NAV_OBS_SETTING, "NAV OBS:1", "Degrees", SIMCONNECT_DATATYPE.FLOAT64, 0.0f, SimConnect.SIMCONNECT_UNUSED);
                 SimObject.RegisterDataDefineStruct<SimConnectEnums.NavOBS>(SimConnectEnums.DEFINITIONS.NAV_OBS_SETTING);
@@ -402,8 +402,9 @@ namespace SimConnectHelper
                 string szWind = lDirection.ToString("000") + sustained.ToString("00") + "G" + gusting.ToString("00") + "KT ";
                 DateTime currentDate = DateTime.UtcNow;
                 var szDateGlob = currentDate.ToString("ddHHmm");
-                // Produces "GLOB <ddHHmm> <wind> <remaining tokens> ", the day-time group on the 24-hour clock.
-                string newMETAR = "GLOB " + szDateGlob + " " + InsertWindToMETAR(szWind) + " ";
+                // Produces "GLOB <ddHHmm> <wind> <visibility> <remaining tokens> ", the day-time group on
+                // the 24-hour clock; the %VIS% placeholder after the wind takes the visibility.
+                string newMETAR = "GLOB " + szDateGlob + " " + InsertWindToMETAR(szWind + "%VIS% ") + " ";
                 newMETAR = newMETAR.Replace("%VIS%", GetVisibilitySetting(ftVis));
                 SetWeatherMETAR(newMETAR);
             }

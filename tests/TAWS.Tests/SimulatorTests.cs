@@ -79,7 +79,8 @@ namespace TAWS.Tests
                 taws.OnUi(() => sch.SetWind(270, 15, 25, 7920));
                 string after = DateTime.UtcNow.ToString("ddHHmm");
                 string metar = File.ReadAllLines(Instrument.SimFile).Last(l => l.StartsWith("METAR="));
-                Assert.Matches(@"^METAR=GLOB \d{6} 27015G25KT CB 13/11 A3001\s*$", metar);
+                // The visibility follows the wind: 7920 ft is 1 SM, over ground at 761 ft.
+                Assert.Matches(@"^METAR=GLOB \d{6} 27015G25KT 1SM&B0761 CB 13/11 A3001\s*$", metar);
                 // The day-time group runs on the 24-hour clock.
                 Assert.Contains(metar.Substring(11, 6), new[] { before, after });
                 taws.OnUi(() => sch.SetWeatherAndVisibility("GLOB 141200 27010KT %VIS% A2992", 2640));
