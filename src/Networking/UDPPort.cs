@@ -21,14 +21,17 @@ namespace Networking
         public UDPPort(int port)
         {
             UDPport = port;
-            // The listener socket is bound here, at construction, not in Start, so a busy port is
-            // swallowed silently and client stays null.
+            // The listener socket is bound here, at construction; a busy port leaves client null,
+            // and Start binds it then.
             workthread = new ListenThread(UDPport);
         }
 
         //this is the way we start our new thread		
         public void Start()
         {
+            // Stop closes the listener socket, so a start without one binds a new one; a busy port
+            // throws to the caller.
+            if (workthread.client == null) workthread.client = new UdpClient(UDPport);
             //this tells the system to create thread running based on the class  ListenThread() – Thread() method
             lt = new Thread(workthread.Thread);
             lt.Start();		//start the thread
@@ -40,7 +43,8 @@ namespace Networking
             // The flag is set before closing so that when Close unblocks Receive with an
             // exception, the loop sees the exit request and ends.
             workthread.ThreadExit = true;		//set the bool variable to true
-            workthread.client.Close();		     //close the datagram socket	
+            if (workthread.client != null) workthread.client.Close();		     //close the datagram socket	
+            workthread.client = null;
         }
 
         //sender for datagrams
@@ -103,14 +107,12 @@ namespace Networking
                         // datagram or after Close interrupts it.
                         receivebuff = client.Receive(ref remoteEP);  //when we get a datagram
                         returndata = Encoding.ASCII.GetString(receivebuff);  //Process this according to datagram
+                        ProcessDatagram(returndata);
                     }
                     catch (Exception)
                     {
 
                     }
-                    // Runs even when Receive threw, in which case returndata still holds the
-                    // previous datagram's text.
-                    ProcessDatagram(returndata);
                 }
                 while (!ThreadExit);
             }

@@ -39,15 +39,24 @@ namespace TAWS.Tests
             Assert.Throws<ArgumentOutOfRangeException>(() => Sound.LoopSound(first + 2));
         }
 
+        /// <summary>A socket bound to the port alone, as by a program that shares no port (Mono's own share).</summary>
+        static Socket Exclusive(int port)
+        {
+            var s = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp) { ExclusiveAddressUse = true };
+            s.Bind(new IPEndPoint(IPAddress.Any, port));
+            return s;
+        }
+
         [Fact]
         public void TheUdpPortSendsAndListensUntilStopped()
         {
             using (var peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
             {
                 int peerPort = ((IPEndPoint)peer.Client.LocalEndPoint).Port;
-                var port = new UDPPort(0);
+                int listenPort;
+                using (Socket free = Exclusive(0)) listenPort = ((IPEndPoint)free.LocalEndPoint).Port;
+                var port = new UDPPort(listenPort);
                 var listener = (ListenThread)typeof(UDPPort).GetField("workthread", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(port);
-                int listenPort = ((IPEndPoint)listener.client.Client.LocalEndPoint).Port;
                 port.Start();
                 Instrument.Until(() => listener.ThreadRunning);
                 port.SendData("127.0.0.1", "pipe=command", peerPort);
@@ -55,9 +64,23 @@ namespace TAWS.Tests
                 peer.Client.ReceiveTimeout = 5000;
                 Assert.Equal("pipe=command", Encoding.ASCII.GetString(peer.Receive(ref from)));
                 peer.Send(Encoding.ASCII.GetBytes("alerts=%TAWSWARNING%"), 20, "127.0.0.1", listenPort);
+                // A port whose number another program holds listens on nothing: stopping it is
+                // harmless, and starting it fails.
+                using (Socket taken = Exclusive(0))
+                {
+                    var busy = new UDPPort(((IPEndPoint)taken.LocalEndPoint).Port);
+                    busy.Stop();
+                    Assert.Throws<SocketException>(() => busy.Start());
+                }
                 port.Stop();
                 Instrument.Until(() => !listener.ThreadRunning);
                 Assert.False(listener.ThreadExit);
+                // Started again, it listens on the number again.
+                port.Start();
+                Instrument.Until(() => listener.ThreadRunning);
+                Assert.Throws<SocketException>(() => Exclusive(listenPort));
+                port.Stop();
+                Instrument.Until(() => !listener.ThreadRunning);
             }
         }
 
