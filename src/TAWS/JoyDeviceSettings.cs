@@ -39,8 +39,10 @@ namespace TAWS
                     xml.Serialize(fs, this.BtnSettings);
                 }
             }
-            catch(Exception ex)
+            catch(Exception)
             {
+                // Passed on, so the caller never takes unsaved settings as saved.
+                throw;
             }
         }
 

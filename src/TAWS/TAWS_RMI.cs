@@ -564,7 +564,7 @@ namespace TAWS
                 SDL.SDL_SetTextureBlendMode(brg2_cyan, SDL.SDL_BlendMode.SDL_BLENDMODE_BLEND);
                 SDL.SDL_SetTextureBlendMode(brg2_green, SDL.SDL_BlendMode.SDL_BLENDMODE_BLEND);
                 SDL.SDL_SetTextureBlendMode(brg2_white, SDL.SDL_BlendMode.SDL_BLENDMODE_BLEND);
-            } catch (System.Exception e) { }
+            } catch (System.Exception e) { Console.WriteLine("InitializeDisplay EXCEPTION! " + e.Message); }
             #endregion bitmaps
             brg1_needle = brg1_green;
             brg2_needle = brg2_magenta;
@@ -742,6 +742,7 @@ namespace TAWS
                 IntPtr ptr = SDL_Helper.SDL2_Helper.CSBitmapToSDLTexture(mapBMP, prenderer);
                 SDL.SDL_RenderCopy(prenderer, ptr,  ref  srcrect, ref dstrect);
                 SDL.SDL_DestroyTexture(ptr);
+            p.Dispose(); p2.Dispose(); g.Dispose();
 
             RenderMarker();
         }
@@ -795,6 +796,7 @@ namespace TAWS
                 SDL.SDL_RenderClear(prenderer);
                 SDL.SDL_RenderCopy(prenderer, ptr, ref srcrect, ref dstrect);
                 SDL.SDL_DestroyTexture(ptr);
+                p.Dispose(); p2.Dispose(); rg.Dispose(); g.Dispose();
 
                 RenderMarker();
             }
@@ -819,6 +821,7 @@ namespace TAWS
                 p2 = new Point((int)ptx, (int)pty);
                 Pen mypen = new Pen(GetBrush(BRG_Mode1), 5);
                 g.DrawLine(mypen, p1, p2);
+                mypen.Dispose();
             }
 
             if (ShowBRG2)
@@ -829,6 +832,7 @@ namespace TAWS
                 p2 = new Point((int)ptx, (int)pty);
                 Pen mypen = new Pen(GetBrush(BRG_Mode2), 5);
                 g.DrawLine(mypen, p1, p2);
+                mypen.Dispose();
             }
 
         }
@@ -1193,7 +1197,9 @@ namespace TAWS
                 OdbcDataReader dr2 = navDB.ExecuteReader(sql);
                 if (dr2.HasRows)
                     tk.Add(ai);
+                dr2.Close();
             }
+            dr.Close();
             return tk;
         }
         private void tmrDBUpdate_Elapsed(object sender, ElapsedEventArgs e)
@@ -1234,6 +1240,7 @@ namespace TAWS
                     g.DrawString(ail.ICAO, afont, Brushes.Cyan, 0, 1);
                 g.ResetTransform();
             }
+            afont.Dispose();
         }
         private PointLatLng RotateLatLon(PointLatLng pt, double ang)
         {
@@ -1454,10 +1461,9 @@ namespace TAWS
                 for (int i = 0; i < 5; i++)
                 {
                     index = (int)(y * 10 + x);
-                    // Alerts only when terrain lies within plus or minus the tolerance of the
-                    // predicted altitude: with tolerance 500 and dAlt 3000, terrain between 2500
-                    // and 3500 matches.
-                    if (elv[index] > (dAlt - tolerance) && elv[index] < (dAlt + tolerance))
+                    // Alerts when terrain rises above the predicted altitude less the tolerance:
+                    // with tolerance 500 and dAlt 3000, terrain above 2500 matches.
+                    if (elv[index] > (dAlt - tolerance))
                     {
                         return true;
                     }
@@ -1474,9 +1480,9 @@ namespace TAWS
         }
         private void TimedSpeak(string speech)
         {
-            // Rate limit of one callout every two seconds; when fmodes[3] is INH the limit is
-            // skipped.
-            if (swSpeak.ElapsedMilliseconds > 2000 || (fmodes[3] == FUNCTION_MODE.INH))
+            // Rate limit of one callout every two seconds; when fmodes[3] (TAWS) is INH the
+            // callouts are suppressed.
+            if (swSpeak.ElapsedMilliseconds > 2000 && (fmodes[3] != FUNCTION_MODE.INH))
             {
                 Sound.SpeakAsMale(speech);
                 swSpeak.Restart();
@@ -1568,7 +1574,7 @@ namespace TAWS
             }
             catch (Exception e)
             {
-                Debugger.Break();
+                Console.WriteLine("Logic EXCEPTION! " + e.Message);
             }
         }
         private bool IsNormMode(TAWS_Buttons b)
@@ -1601,10 +1607,9 @@ namespace TAWS
         }
         private void ProcessJoystickPress(string jbtn)
         {
-            // Reading settings[k] up to 16 expects at least 16 lines once the config file is
-            // loaded.
+            // Reads at most 16 lines; a config file may hold fewer.
             if (settings == null) return;
-            for (int k = 0; k < 16; k++)
+            for (int k = 0; k < 16 && k < settings.Length; k++)
             {
                 // Line k of the config file names the joystick button for TAWS_Buttons value k, in
                 // the form J<stick>B<bit>, for example J0B3.
@@ -1684,6 +1689,7 @@ namespace TAWS
             menu.DrawString("|", smallF, Brushes.White, 690, 930, sf);
 
             IntPtr ptr = SDL_Helper.SDL2_Helper.CSBitmapToSDLTexture(compbm, prenderer);
+            pen.Dispose(); sf.Dispose(); bigF.Dispose(); smallF.Dispose(); menu.Dispose(); compbm.Dispose();
             SDL.SDL_SetRenderDrawColor(prenderer, 0, 0, 0, 0xFF);
             SDL.SDL_RenderClear(prenderer);
             SDL.SDL_RenderCopy(prenderer, ptr, ref srcrect, ref dstrect);
@@ -1715,9 +1721,14 @@ namespace TAWS
                 // Returns column 1 of the row at the given position in read order; an empty string
                 // if there are fewer rows.
                 if (i == line) 
-                    return dr[1].ToString();
+                {
+                    string val = dr[1].ToString();
+                    dr.Close();
+                    return val;
+                }
                 i++;
             }
+            dr.Close();
             return "";
         }
 

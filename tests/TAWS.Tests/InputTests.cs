@@ -61,7 +61,8 @@ namespace TAWS.Tests
         [Fact]
         public void JoystickButtonsNamedInTheConfigurationPressTheirButtons()
         {
-            File.WriteAllLines(Instrument.CfgFile, new[] { "J0B2", "", "", "", "", "J0B5" }.Concat(Enumerable.Repeat("", 10)));
+            // Lines for the first six buttons only.
+            File.WriteAllLines(Instrument.CfgFile, new[] { "J0B2", "", "", "", "", "J0B5" });
             using (var taws = new Instrument())
             {
                 File.WriteAllText(Instrument.StickFile, "1 4\n");

@@ -51,13 +51,18 @@ namespace TAWS.Tests
             {
                 Instrument.Sim("Plane Altitude", 3500);
                 Instrument.Until(() => taws.Get<object>("fstatus").ToString() == "INFLIGHT");
-                // TAWS INH keeps the page; the probe still warns.
+                // TAWS INH keeps the page and silences the callouts; the probe still warns.
                 taws.Press("M");
                 taws.Press("AUX");
                 taws.Press("M");
                 Instrument.Until(() => taws.Mode == "TEST");
-                Instrument.Sim("TERRAIN", "61.175,-150.0,61.18,-149.98,3300");
-                Instrument.Until(() => taws.Get<object>("warning_msg").ToString() == "CAUTION_TERRAIN");
+                string quiet = Output(() =>
+                {
+                    Instrument.Sim("TERRAIN", "61.175,-150.0,61.18,-149.98,3300");
+                    Instrument.Until(() => taws.Get<object>("warning_msg").ToString() == "CAUTION_TERRAIN");
+                    Thread.Sleep(2500);
+                }, s => true);
+                Assert.DoesNotContain("SPEAK", quiet);
                 Assert.Equal("TEST", taws.Mode);
                 taws.Press("M");
                 taws.Press("AUX");
@@ -66,6 +71,9 @@ namespace TAWS.Tests
                 // Ground behind the aircraft, or well below it, gives no warning.
                 Instrument.Sim("TERRAIN", "61.16,-150.0,61.165,-149.98,3300");
                 Instrument.Until(() => taws.Get<object>("warning_msg").ToString() == "NO_WARNING");
+                // Ground rising well above the aircraft ahead warns too.
+                Instrument.Sim("TERRAIN", "61.175,-150.0,61.18,-149.98,9000");
+                Instrument.Until(() => taws.Get<object>("warning_msg").ToString() == "CAUTION_TERRAIN");
             }
         }
 
