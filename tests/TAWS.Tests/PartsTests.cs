@@ -39,7 +39,7 @@ namespace TAWS.Tests
             Assert.Throws<ArgumentOutOfRangeException>(() => Sound.LoopSound(first + 2));
         }
 
-        /// <summary>A socket bound to the port alone, as by a program that shares no port (Mono's own share).</summary>
+        /// <summary>A socket bound to the port alone, as by a program that shares no port (Mono's own sockets share theirs).</summary>
         static Socket Exclusive(int port)
         {
             var s = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp) { ExclusiveAddressUse = true };
