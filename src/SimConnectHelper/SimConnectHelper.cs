@@ -28,7 +28,8 @@ namespace SimConnectHelper
         static SimConnect SimObject = null;
 
         /// <summary>
-        /// Holds only the latest reply to request 69, and stays null until the first one arrives.
+        /// Holds only the latest reply to the GROUND_PROX request, and stays null until the first
+        /// one arrives.
         /// </summary>
         public SIMCONNECT_RECV_GROUND_INFO groundinfo;
 
@@ -53,7 +54,7 @@ namespace SimConnectHelper
         /// <summary>
         /// Starts the connection retry loop as soon as the form loads.
         /// </summary>
-        private void Form1_Load(object sender, EventArgs e)
+        private void SimConnectHelper_Load(object sender, EventArgs e)
         {
             timer1.Enabled = true;
             this.FormClosing += new FormClosingEventHandler(SimConnectHelper_FormClosing);
@@ -130,21 +131,20 @@ namespace SimConnectHelper
                 // exception above skips it and keeps the retry loop alive.
                 timer1.Enabled = false;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
         }
 
         /// <summary>
-        /// Replies to request ID 69 are kept in groundinfo for GetElevations. Every other ground
-        /// request goes to subscribers of onGroundDataRecvd.
+        /// Replies to the GROUND_PROX request are kept in groundinfo for GetElevations. Every other
+        /// ground request goes to subscribers of onGroundDataRecvd.
         /// </summary>
         void SimObject_OnRecvGroundInfo(SimConnect sender, SIMCONNECT_RECV_GROUND_INFO data)
         {
-            SIMCONNECT_RECV_GROUND_INFO d = (SIMCONNECT_RECV_GROUND_INFO)data;
-            if (d.dwRequestID == 69)
+            if (data.dwRequestID == (uint)SimConnectEnums.DEFINITIONS.GROUND_PROX)
             {
-                groundinfo = d;
+                groundinfo = data;
             }
             else
             {
@@ -156,7 +156,7 @@ namespace SimConnectHelper
 
         void SimObject_OnRecvWeatherObservation(SimConnect sender, SIMCONNECT_RECV_WEATHER_OBSERVATION data)
         {
-            Global.GlobVars.METAR_Current = data.szMetar.ToString();
+            Global.GlobVars.METAR_Current = data.szMetar;
         }
 
         public void StopConnection()
@@ -256,7 +256,7 @@ namespace SimConnectHelper
                 SimObject.AddToDataDefinition(SimConnectEnums.DEFINITIONS.PITCH_REFERENCE, "AUTOPILOT FLIGHT DIRECTOR PITCH", "Radians", SIMCONNECT_DATATYPE.FLOAT64, 0.0f, SimConnect.SIMCONNECT_UNUSED);
                 SimObject.RegisterDataDefineStruct<SimConnectEnums.PitchReference>(SimConnectEnums.DEFINITIONS.PITCH_REFERENCE);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
         }
@@ -271,7 +271,7 @@ namespace SimConnectHelper
             {
                 SimObject.WeatherRequestObservationAtNearestStation(SimConnectEnums.DEFINITIONS.WEATHER_DATA, (float)Global.GlobVars.Latitude, (float)Global.GlobVars.Longitude);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
         }
@@ -282,8 +282,8 @@ namespace SimConnectHelper
 
         private void simconnect_OnRecvSimobjectDataBytype(SimConnect sender, SIMCONNECT_RECV_SIMOBJECT_DATA_BYTYPE data)
         {
-            // These IDs must match the numeric values of the definitions handed to RequestData.
-            if (data.dwRequestID == 64) // My Aircraft/User Aircraft data
+            // The request IDs are the definitions handed to RequestData.
+            if (data.dwRequestID == (uint)SimConnectEnums.DEFINITIONS.AIRCRAFT_DATA1) // My Aircraft/User Aircraft data
             {
                 SimConnectEnums.Aircraft_Data aircraft_data = (SimConnectEnums.Aircraft_Data)data.dwData[0];
                 Global.GlobVars.Latitude = aircraft_data.latitude;
@@ -296,7 +296,7 @@ namespace SimConnectHelper
                 Global.GlobVars.IAS = aircraft_data.IAS;
                 Global.GlobVars.Vert_Speed = aircraft_data.VS;
             }
-            else if (data.dwRequestID == 65) // FLAP-EXTENSION/GROUND INFO
+            else if (data.dwRequestID == (uint)SimConnectEnums.DEFINITIONS.AIRCRAFT_DATA2) // FLAP-EXTENSION/GROUND INFO
             {
                 SimConnectEnums.Aircraft_Data2 ad2 = (SimConnectEnums.Aircraft_Data2)data.dwData[0];
                 Global.GlobVars.OnGround = ad2.OnGround;
@@ -307,7 +307,7 @@ namespace SimConnectHelper
                 Global.GlobVars.ADF1_Bearing = ad2.ADF_Radial;
                 Global.GlobVars.GPS_Bearing = ad2.GPS_WP_Bearing;
             }
-            else if (data.dwRequestID == 67)
+            else if (data.dwRequestID == (uint)SimConnectEnums.DEFINITIONS.AIRCRAFT_DATA4)
             {
                 // Instruments
                 SimConnectEnums.Aircraft_Data4 ad4 = (SimConnectEnums.Aircraft_Data4)data.dwData[0];
@@ -361,7 +361,7 @@ namespace SimConnectHelper
                 SimObject.WeatherSetObservation(0, strMETAR);
                 System.Console.WriteLine(strMETAR);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
         }
@@ -375,7 +375,7 @@ namespace SimConnectHelper
                 String wxfile = wxtheme.Length == 0 ? "" : "weather/themes/" + wxtheme;
                 SimObject.WeatherSetModeTheme(wxfile);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
         }
@@ -386,7 +386,7 @@ namespace SimConnectHelper
             {
                 SetWeatherMETAR(newMETAR.Replace("%VIS%", GetVisibilitySetting(ftVis)));
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
         }
@@ -408,7 +408,7 @@ namespace SimConnectHelper
                 newMETAR = newMETAR.Replace("%VIS%", GetVisibilitySetting(ftVis));
                 SetWeatherMETAR(newMETAR);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
         }
@@ -425,7 +425,7 @@ namespace SimConnectHelper
             var arrMETAR = Global.GlobVars.METAR_Current.Split(' ');
             for (int x = 4; x < arrMETAR.Count(); x++)
             {
-                s += arrMETAR[x].ToString() + " ";
+                s += arrMETAR[x] + " ";
             }
             return s;
         }
@@ -493,7 +493,7 @@ namespace SimConnectHelper
         }
 
         /// <summary>
-        /// Returns 100 zeros until a request-69 reply has arrived. After that it copies the grid in
+        /// Returns 100 zeros until a GROUND_PROX reply has arrived. After that it copies the grid in
         /// reply order, so the reply must hold at least 100 points.
         /// </summary>
         public double[] GetElevations()
@@ -525,16 +525,16 @@ namespace SimConnectHelper
 
         public void SetNAV_OBS(double bearing)
         {
-            SimConnectEnums.NavOBS hi = new SimConnectEnums.NavOBS();
-            hi.Bearing = bearing;
-            SimObject.SetDataOnSimObject(SimConnectEnums.DEFINITIONS.NAV_OBS_SETTING, 0, SIMCONNECT_DATA_SET_FLAG.DEFAULT, hi);
+            SimConnectEnums.NavOBS obs = new SimConnectEnums.NavOBS();
+            obs.Bearing = bearing;
+            SimObject.SetDataOnSimObject(SimConnectEnums.DEFINITIONS.NAV_OBS_SETTING, 0, SIMCONNECT_DATA_SET_FLAG.DEFAULT, obs);
         }
 
         public void SetBaroAlt(double inHG)
         {
-            SimConnectEnums.BaroPressure hi = new SimConnectEnums.BaroPressure();
-            hi.inHG = inHG;
-            SimObject.SetDataOnSimObject(SimConnectEnums.DEFINITIONS.ALTIMETER_SETTING, 0, SIMCONNECT_DATA_SET_FLAG.DEFAULT, hi);
+            SimConnectEnums.BaroPressure baro = new SimConnectEnums.BaroPressure();
+            baro.inHG = inHG;
+            SimObject.SetDataOnSimObject(SimConnectEnums.DEFINITIONS.ALTIMETER_SETTING, 0, SIMCONNECT_DATA_SET_FLAG.DEFAULT, baro);
         }
 
         protected override void Dispose(bool disposing)
@@ -565,7 +565,7 @@ namespace SimConnectHelper
             this.ControlBox = false;
             this.Name = "SimConnectHelper";
             this.Text = "SimConnect";
-            this.Load += new System.EventHandler(this.Form1_Load);
+            this.Load += new System.EventHandler(this.SimConnectHelper_Load);
             this.ResumeLayout(false);
         }
     }
