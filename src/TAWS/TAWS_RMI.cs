@@ -66,7 +66,7 @@ namespace TAWS
         private IntPtr font32;
         private IntPtr font22;
         private IntPtr font16;
-        private IntPtr font28;
+        private IntPtr fontAIRAC;
         private float hdgBRG1;
         private float hdgBRG2;
         private GMapControl gmap;
@@ -94,7 +94,6 @@ namespace TAWS
         private OpMode prevmode;
 
         private SDL.SDL_Rect srcrect;
-        private SDL.SDL_Rect maprect;
 
         SimConnectHelper.SimConnectHelper SCH = new SimConnectHelper.SimConnectHelper();
         /// <summary>
@@ -127,7 +126,7 @@ namespace TAWS
         private int Top, Left;
         private float xAspect = 1f;
         private float yAspect = 1f;
-        private int WindowsFlags;
+        private SDL.SDL_WindowFlags WindowFlags;
         private FLIGHT_STATUS fstatus;
         private WARNING_MSG warning_msg;
         private string[] settings = new string[16];
@@ -146,7 +145,7 @@ namespace TAWS
         private double prevalt = -1;
         private float bearing1 = 0;
         private float bearing2 = 0;
-        private int OnGround = -1;
+        private int prevOnGround = -1;
         /// <summary>
         /// Map zoom levels, from closest (index 0) to widest.
         /// </summary>
@@ -456,7 +455,7 @@ namespace TAWS
             font32 = SDL_ttf.TTF_OpenFont("Fonts/OpenSans-Bold.ttf", 32);
             font16 = SDL_ttf.TTF_OpenFont("Fonts/OpenSans-Bold.ttf", 16);
             font22 = SDL_ttf.TTF_OpenFont("Fonts/OpenSans-Bold.ttf", 22);
-            font28 = SDL_ttf.TTF_OpenFont("Fonts/OpenSans-Bold.ttf", 22);
+            fontAIRAC = SDL_ttf.TTF_OpenFont("Fonts/OpenSans-Bold.ttf", 22);
             screensize.x = 0;
             screensize.y = 0;
 
@@ -484,16 +483,16 @@ namespace TAWS
         private void InitializeDisplay()
         {
             // Initialize SDL.
-            WindowsFlags = (int)(SDL.SDL_WindowFlags.SDL_WINDOW_ALLOW_HIGHDPI
+            WindowFlags = SDL.SDL_WindowFlags.SDL_WINDOW_ALLOW_HIGHDPI
                                                | SDL.SDL_WindowFlags.SDL_WINDOW_OPENGL
                                                | SDL.SDL_WindowFlags.SDL_WINDOW_SHOWN
-                                               | SDL.SDL_WindowFlags.SDL_WINDOW_BORDERLESS);
+                                               | SDL.SDL_WindowFlags.SDL_WINDOW_BORDERLESS;
             SDL.SDL_Init(SDL.SDL_INIT_VIDEO);
             SDL.SDL_GL_SetAttribute(SDL.SDL_GLattr.SDL_GL_MULTISAMPLESAMPLES, 4);
-            SDL.SDL_CreateWindowAndRenderer(512, 512, (SDL.SDL_WindowFlags)WindowsFlags, out pwin, out prenderer);
+            SDL.SDL_CreateWindowAndRenderer(512, 512, WindowFlags, out pwin, out prenderer);
             SDL.SDL_SetWindowTitle(pwin, "SIX-TAWS");
-            IntPtr handle = SDL.SDL_LoadBMP("images/TAWS-icon.bmp");
-            SDL.SDL_SetWindowIcon(pwin, handle);
+            IntPtr icon = SDL.SDL_LoadBMP("images/TAWS-icon.bmp");
+            SDL.SDL_SetWindowIcon(pwin, icon);
             #region bitmaps
             try
             {
@@ -541,9 +540,9 @@ namespace TAWS
                 {
                     brg2_green = SDL_Helper.SDL2_Helper.CSBitmapToSDLTexture(brg2, prenderer);
                 }
-                using (Bitmap brg1 = new Bitmap("images/planemark.png"))
+                using (Bitmap planemark = new Bitmap("images/planemark.png"))
                 {
-                    marker = SDL_Helper.SDL2_Helper.CSBitmapToSDLTexture(brg1, prenderer);
+                    marker = SDL_Helper.SDL2_Helper.CSBitmapToSDLTexture(planemark, prenderer);
                 }
                 using (Bitmap pp = new Bitmap("images/PullUp.png"))
                 {
@@ -736,9 +735,6 @@ namespace TAWS
                 g.DrawImage(mapThumb, new Rectangle(0, 0, mapBMP.Width, mapBMP.Height));
                 mapThumb.Dispose();
             }
-                SDL.SDL_Point center = new SDL.SDL_Point();
-                center.x = dstrect.w / 2;
-                center.y = dstrect.h / 2;
                 IntPtr ptr = SDL_Helper.SDL2_Helper.CSBitmapToSDLTexture(mapBMP, prenderer);
                 SDL.SDL_RenderCopy(prenderer, ptr,  ref  srcrect, ref dstrect);
                 SDL.SDL_DestroyTexture(ptr);
@@ -758,10 +754,6 @@ namespace TAWS
             DrawElevationGrid(g);
             OverlayAirports(g, true);
 
-            SDL.SDL_Point center = new SDL.SDL_Point();
-            center.x = dstrect.w / 2;
-            center.y = dstrect.h / 2;
-            
             // The bitmap is rotated by minus the heading so the track points up.
             using (Bitmap rotated = Global.GlobVars.RotateImage(mapBMP, (float)(-Global.GlobVars.Heading)))
             {
@@ -806,10 +798,9 @@ namespace TAWS
             Point p1, p2;
             double ptx = 0;
             double pty = 0;
-            double dispHdgOff = Global.GlobVars.Heading;
             // The -90 turns compass bearings into screen angles: bearing 0 with heading 0 gives
             // -90 degrees, a line straight up from the centre (256,256).
-            double orient = -dispHdgOff-90;
+            double orient = -Global.GlobVars.Heading-90;
             double b1 = Global.GlobVars.DegToRad(bearing1+orient); 
             double b2 = Global.GlobVars.DegToRad(bearing2+orient);
 
@@ -864,9 +855,6 @@ namespace TAWS
             d2.h = (int)(24f * yAspect);
             SDL.SDL_RenderCopy(prenderer, ptop, IntPtr.Zero, ref d2);
             SDL.SDL_RenderCopyEx(prenderer, prose, ref srcrect, ref dstrect, -Global.GlobVars.Heading, ref center, SDL.SDL_RendererFlip.SDL_FLIP_NONE);
-
-            double hdg = Global.GlobVars.Heading < 0d ? 360d + (Global.GlobVars.Heading) : Global.GlobVars.Heading;
-            hdg = hdg % 360;
         }
         private void RenderCompass(Bitmap bm)
         {
@@ -875,8 +863,7 @@ namespace TAWS
         {
             // Adjusts the bearing so it is non-negative, then subtracts the whole-degree heading
             // to make it relative to the aircraft nose.
-            float brg = bearing > 180f ? -360f + bearing : bearing;
-            brg = bearing < 0f ? 360f + bearing : bearing;
+            float brg = bearing < 0f ? 360f + bearing : bearing;
             brg = brg - (int)Global.GlobVars.Heading;
             SDL.SDL_Point center = new SDL.SDL_Point();
             center.x = dstrect.w / 2;
@@ -902,24 +889,22 @@ namespace TAWS
         private void RenderBRG1Mode(BRG_Mode m)
         {
             uint clr = GetBearingColor(m);
-            float brg1 = GetHeadingForBearingMode(m);
-            float brg11 = brg1 > 180f ? -360f + brg1 : brg1;
-            brg11 = brg1 < 0f ? 360f + brg1 : brg1;
+            float bearing = GetHeadingForBearingMode(m);
+            float shown = bearing < 0f ? 360f + bearing : bearing;
 
             string mode = Enum.GetName(typeof(BRG_Mode), m);
-            string brg = brg11.ToString("#0") + "°";
+            string brg = shown.ToString("#0") + "°";
             DrawStringRel(mode, 0.29f, 0.82f, font22, clr, true, false);
             DrawStringRel(brg, 0.31f, 0.86f, font32, clr, true, false);
         }
         private void RenderBRG2Mode(BRG_Mode m)
         {
             uint clr = GetBearingColor(m);
-            float brg1 = GetHeadingForBearingMode(m);
-            float brg11 = brg1 > 180f ? -360f + brg1 : brg1;
-            brg11 = brg1 < 0f ? 360f + brg1 : brg1;
+            float bearing = GetHeadingForBearingMode(m);
+            float shown = bearing < 0f ? 360f + bearing : bearing;
 
             string mode = Enum.GetName(typeof(BRG_Mode), m);
-            string brg = brg11.ToString("#0") + "°";
+            string brg = shown.ToString("#0") + "°";
             DrawStringRel(mode, 0.74f, 0.82f, font22, clr, true, false);
             DrawStringRel(brg, 0.74f, 0.86f, font32, clr, true, false);
         }
@@ -1036,7 +1021,7 @@ namespace TAWS
         }
         private void ProcessButton(TAWS_Buttons btn)
         {
-            Console.WriteLine(Enum.GetName(typeof(TAWS_Buttons), btn).ToString());
+            Console.WriteLine(Enum.GetName(typeof(TAWS_Buttons), btn));
             switch (btn)
             {
                 case TAWS_Buttons.RMI:
@@ -1133,11 +1118,11 @@ namespace TAWS
         private SDL.SDL_Color MakeCLR(uint color)
         {
             SDL.SDL_Color c = new SDL.SDL_Color();
-            // Unpacks a 0xAARRGGBB value; amask is used here only as an 0xFF byte mask.
-            c.a = (byte)((color >> 24) & amask);
-            c.r = (byte)((color >> 16) & amask);
-            c.g = (byte)((color >> 8) & amask);
-            c.b = (byte)((color >> 0) & amask);
+            // Unpacks a 0xAARRGGBB value.
+            c.a = (byte)((color >> 24) & 0xFF);
+            c.r = (byte)((color >> 16) & 0xFF);
+            c.g = (byte)((color >> 8) & 0xFF);
+            c.b = (byte)((color >> 0) & 0xFF);
             return c;
         }
         private void DrawStringRel(string text, float xrel, float yrel, IntPtr pfont, uint clrARGB, bool centered = false, bool background = true)
@@ -1169,7 +1154,7 @@ namespace TAWS
         }
         private List<Airport_Info> GetAirports()
         {
-            List<Airport_Info> tk = new List<Airport_Info>();
+            List<Airport_Info> nearby = new List<Airport_Info>();
             // Sets a box about 65000 units on each side of the aircraft, in whatever unit the
             // offset helpers take; airports inside it are the candidates.
             double minlat = Global.GlobVars.LatitudeOffset(Global.GlobVars.Latitude, -65000);
@@ -1196,11 +1181,11 @@ namespace TAWS
                 sql = "Select AirportID, Length From Runways Where AirportID = " + id.ToString(CultureInfo.InvariantCulture) + " And Length > 2499";
                 OdbcDataReader dr2 = navDB.ExecuteReader(sql);
                 if (dr2.HasRows)
-                    tk.Add(ai);
+                    nearby.Add(ai);
                 dr2.Close();
             }
             dr.Close();
-            return tk;
+            return nearby;
         }
         private void tmrDBUpdate_Elapsed(object sender, ElapsedEventArgs e)
         {
@@ -1213,31 +1198,31 @@ namespace TAWS
             int fontsize = viewmode == 0 ? 14 : 10;
             Font afont = new Font("Arial", fontsize, FontStyle.Bold);
 
-            Rectangle airportie;
+            Rectangle dot;
             float hdgOffset = 0;
             if (OffsetHdg) hdgOffset = (float)Global.GlobVars.Heading;
             g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
-            foreach (Airport_Info ail in airports)
+            foreach (Airport_Info airport in airports)
             {
-                PointLatLng geopoint = new PointLatLng(ail.lat, ail.lon);
+                PointLatLng geopoint = new PointLatLng(airport.lat, airport.lon);
                 GMap.NET.GPoint point = gmap.FromLatLngToLocal(geopoint);
-                airportie = new Rectangle();
-                airportie.X = (int)point.X - 3;
-                airportie.Y = (int)point.Y - 3;
-                airportie.Width = 8;
-                airportie.Height = 8;
-                g.FillEllipse(Brushes.Black, airportie);
-                airportie.X = (int)point.X - 4;
-                airportie.Y = (int)point.Y - 4;
-                g.FillEllipse(Brushes.Cyan, airportie);
+                dot = new Rectangle();
+                dot.X = (int)point.X - 3;
+                dot.Y = (int)point.Y - 3;
+                dot.Width = 8;
+                dot.Height = 8;
+                g.FillEllipse(Brushes.Black, dot);
+                dot.X = (int)point.X - 4;
+                dot.Y = (int)point.Y - 4;
+                g.FillEllipse(Brushes.Cyan, dot);
                 // Each label is drawn in a frame moved to the airport's point and rotated by
                 // hdgOffset; ResetTransform must follow so the next airport starts from identity.
                 g.TranslateTransform((float)(point.X), (float)point.Y);
                 g.RotateTransform(hdgOffset);
                 if (mode == OpMode.TOPO)
-                    g.DrawString(ail.ICAO, afont, Brushes.Magenta, 1, 0);
+                    g.DrawString(airport.ICAO, afont, Brushes.Magenta, 1, 0);
                 else
-                    g.DrawString(ail.ICAO, afont, Brushes.Cyan, 0, 1);
+                    g.DrawString(airport.ICAO, afont, Brushes.Cyan, 0, 1);
                 g.ResetTransform();
             }
             afont.Dispose();
@@ -1256,10 +1241,9 @@ namespace TAWS
 
         private void SCH_onGroundDataRecvd(SimConnect sender, SIMCONNECT_RECV_GROUND_INFO data)
         {
- 	            SIMCONNECT_RECV_GROUND_INFO r = data;
-                // The request ID doubles as the tile index, so replies may arrive in any order and
-                // still land in the right grid slot.
-                groundtiles[r.dwRequestID] = r;
+            // The request ID doubles as the tile index, so replies may arrive in any order and
+            // still land in the right grid slot.
+            groundtiles[data.dwRequestID] = data;
         }
         private void RequestElevationGrid()
         {
@@ -1307,22 +1291,20 @@ namespace TAWS
         }
         private void DrawElevationGrid(Graphics g)
         {
-            int ty = 0;
             int tx = 0;
-            int maxj = 0;
-            int tcol = (int)totalElevationCols;
+            int rows = 0;
             int blocks = (int)totalElevationBlocks;
             int bpr = (int)totalElevationBPR;
             for (int j = 0; j < blocks; j++)
             {
-                // Tiles are stored row-major, eight per row; maxj counts rows, so it is
-                // incremented when a new row starts and the row index is maxj - 1.
+                // Tiles are stored row-major, eight per row; rows counts the rows started so
+                // far, so it is incremented when a new row starts and the row index is rows - 1.
                 tx = j % bpr;
                 if (tx == 0)
-                    maxj++;
+                    rows++;
                 // Tiles whose ground data has not arrived yet are left blank for this frame.
                 if (groundtiles[j] != null)
-                    DrawElevationTile(g, tx, maxj - 1, groundtiles[j]);
+                    DrawElevationTile(g, tx, rows - 1, groundtiles[j]);
             }
         }
         private void DrawElevationTile(Graphics g, int x, int y, SIMCONNECT_RECV_GROUND_INFO groundinfo)
@@ -1348,7 +1330,7 @@ namespace TAWS
                 // Each ground tile carries a 10x10 grid of samples, so k runs 0..99; column is k %
                 // 10 and the row advances each time the column wraps to 0, which is why newY
                 // starts at -1 so the first row lands at 0.
-                elevationInfo = (SIMCONNECT_DATA_GROUND_INFO)((object[])groundinfo.rgData)[k];
+                elevationInfo = (SIMCONNECT_DATA_GROUND_INFO)groundinfo.rgData[k];
                 newX = x + (k % tileCols) * cellS;
                 if (k % tileCols == 0)
                     newY++;
@@ -1356,14 +1338,12 @@ namespace TAWS
                 elevationRect.Y = y + newY * cellS;
                 elevationRect.Width = cellS;
                 elevationRect.Height = cellS;
-                Brush elevationBrush;
-                elevationBrush = GetElevationBrushColor(elevationInfo.fAlt);
+                Brush elevationBrush = GetElevationBrushColor(elevationInfo.fAlt);
                 g.FillRectangle(elevationBrush, elevationRect.X, elevationRect.Y, elevationRect.Width, elevationRect.Height); 
             }
         }
-        private Pen GetElevationPenColor(double elevation)
+        private Pen GetElevationPenColor(double elev)
         {
-            double elev = elevation;
             // Colour bands relative to aircraft altitude: above +1500 dark red, +100..+1500
             // orange-red, within ±100 black, -100..-1000 yellow, -1000..-2000 green-yellow, lower
             // black; the lower bands are black on the ground.
@@ -1397,9 +1377,8 @@ namespace TAWS
                                 else
                                     return Pens.Transparent;
         }
-        private Brush GetElevationBrushColor(double elevation)
+        private Brush GetElevationBrushColor(double elev)
         {
-            double elev = elevation;
             if (elev > Global.GlobVars.Altitude + 1500)
                 return Brushes.DarkRed;
             else
@@ -1498,7 +1477,7 @@ namespace TAWS
                 bearing2 = GetHeadingForBearingMode(BRG_Mode2);
                 // Flight status is reset only on a change in the on-ground flag; leaving the
                 // ground always starts in TAKEOFF.
-                if (Global.GlobVars.OnGround != OnGround)
+                if (Global.GlobVars.OnGround != prevOnGround)
                 {
                     if (Global.GlobVars.OnGround == 1)
                     {
@@ -1508,7 +1487,7 @@ namespace TAWS
                     {
                         fstatus = FLIGHT_STATUS.TAKEOFF;
                     }
-                    OnGround = Global.GlobVars.OnGround;
+                    prevOnGround = Global.GlobVars.OnGround;
                 }
                 if (Global.GlobVars.OnGround == 0)
                 {
@@ -1645,29 +1624,29 @@ namespace TAWS
             string txt = "";
             Font bigF = new Font("Arial", 38, FontStyle.Bold);
             Font smallF = new Font("Arial", 30, FontStyle.Bold);
-            Brush white = fmodes[0] == FUNCTION_MODE.NORM ? Brushes.White : Brushes.Yellow;
-            menu.DrawString("-", smallF, white, 70, 210);
-            menu.DrawString("GLIDESLOPE", smallF, white, 90, 190);
+            Brush entryBrush = fmodes[0] == FUNCTION_MODE.NORM ? Brushes.White : Brushes.Yellow;
+            menu.DrawString("-", smallF, entryBrush, 70, 210);
+            menu.DrawString("GLIDESLOPE", smallF, entryBrush, 90, 190);
             txt = fmodes[0] == FUNCTION_MODE.NORM ? "NORM" : "OVRD";
-            menu.DrawString(txt, smallF, white, 90, 230);
+            menu.DrawString(txt, smallF, entryBrush, 90, 230);
 
-            white = fmodes[1] == FUNCTION_MODE.NORM ? Brushes.White : Brushes.Yellow;
-            menu.DrawString("-", smallF, white, 70, 355);
-            menu.DrawString("FLAPS", smallF, white, 90, 335);
+            entryBrush = fmodes[1] == FUNCTION_MODE.NORM ? Brushes.White : Brushes.Yellow;
+            menu.DrawString("-", smallF, entryBrush, 70, 355);
+            menu.DrawString("FLAPS", smallF, entryBrush, 90, 335);
             txt = fmodes[1] == FUNCTION_MODE.NORM ? "NORM" : "OVRD";
-            menu.DrawString(txt, smallF, white, 90, 375);
+            menu.DrawString(txt, smallF, entryBrush, 90, 375);
 
-            white = fmodes[2] == FUNCTION_MODE.NORM ? Brushes.White : Brushes.Yellow;
-            menu.DrawString("-", smallF, white, 70, 545);
-            menu.DrawString("TFC DISPLAY", smallF, white, 90, 530);
+            entryBrush = fmodes[2] == FUNCTION_MODE.NORM ? Brushes.White : Brushes.Yellow;
+            menu.DrawString("-", smallF, entryBrush, 70, 545);
+            menu.DrawString("TFC DISPLAY", smallF, entryBrush, 90, 530);
             txt = fmodes[2] == FUNCTION_MODE.NORM ? "NORM" : "INH";
-            menu.DrawString(txt, smallF, white, 90, 570);
+            menu.DrawString(txt, smallF, entryBrush, 90, 570);
 
-            white = fmodes[3] == FUNCTION_MODE.NORM ? Brushes.White : Brushes.Yellow;
-            menu.DrawString("-", smallF, white, 70, 685);
-            menu.DrawString("TAWS", smallF, white, 90, 670);
+            entryBrush = fmodes[3] == FUNCTION_MODE.NORM ? Brushes.White : Brushes.Yellow;
+            menu.DrawString("-", smallF, entryBrush, 70, 685);
+            menu.DrawString("TAWS", smallF, entryBrush, 90, 670);
             txt = fmodes[3] == FUNCTION_MODE.NORM ? "NORM" : "INH";
-            menu.DrawString(txt, smallF, white, 90, 710);
+            menu.DrawString(txt, smallF, entryBrush, 90, 710);
 
             menu.DrawString("-", smallF, Brushes.GreenYellow, 140, 830);
             menu.DrawString("EXIT", smallF, Brushes.GreenYellow, 170, 820);
@@ -1697,18 +1676,13 @@ namespace TAWS
         }
         private void DrawTEST(SDL.SDL_Rect dstrect)
         {
-            SDL.SDL_Rect srcrect = new SDL.SDL_Rect();
-            srcrect.x = 0;
-            srcrect.y = 0;
-            srcrect.w = 648;
-            srcrect.h = 648;
             SDL.SDL_RenderClear(prenderer);
             SDL.SDL_RenderCopy(prenderer, pabout, ref srcrect, ref dstrect);
             DrawStringRel("(c) 2015-2016", 0.5f, 0.8f, font22, 0xFFFFFFFF, true, false);
             DrawStringRel("NAV Database", 0.5f, 0.45f, font32, 0xFFFFFFFF, true, false);
-            DrawStringRel(this.AIRAC_Start, 0.5f, 0.55f, font28, 0xFFFFFFFF, true, false);
-            DrawStringRel(this.AIRAC_End, 0.5f, 0.6f, font28, 0xFFFFFFFF, true, false);
-            DrawStringRel(this.AIRAC_Cycle, 0.5f, 0.65f, font28, 0xFFFFFFFF, true, false);
+            DrawStringRel(this.AIRAC_Start, 0.5f, 0.55f, fontAIRAC, 0xFFFFFFFF, true, false);
+            DrawStringRel(this.AIRAC_End, 0.5f, 0.6f, fontAIRAC, 0xFFFFFFFF, true, false);
+            DrawStringRel(this.AIRAC_Cycle, 0.5f, 0.65f, fontAIRAC, 0xFFFFFFFF, true, false);
         }
 
         private string GetAIRAC_Cycle(int line)
