@@ -34,16 +34,16 @@ namespace SDL_Helper
 			// order of Format32bppArgb, so the pixels can be copied raw.
 			IntPtr PSurface = SDL.SDL_CreateRGBSurface(0, inBMP.Width, inBMP.Height, 32, 0x00FF0000, 0x0000FF00, 0x000000FF, 0xFF000000);
 
-			SDL.SDL_Surface surfoto;
+			SDL.SDL_Surface surface;
 
 			if (SDL.SDL_LockSurface(PSurface) == 0)
 			{
-				surfoto = LockSurface(PSurface);
+				surface = GetSurface(PSurface);
 				BitmapData bmpData = inBMP.LockBits(irect, ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb);
 
 				// Copies Stride times Height bytes; this assumes the bitmap stride equals the
 				// surface pitch, which holds when both are Width times 4 with no row padding.
-				CopyMemory(surfoto.pixels, bmpData.Scan0, (uint)(bmpData.Stride * bmpData.Height));
+				CopyMemory(surface.pixels, bmpData.Scan0, (uint)(bmpData.Stride * bmpData.Height));
 
 				// The surface must be unlocked before creating the texture from it; SDL copies the
 				// pixels, so the surface can be freed right after.
@@ -62,14 +62,9 @@ namespace SDL_Helper
 		}
 
 		/// <summary>
-		/// Despite the name, this only copies the surface header into a managed struct; the pixels
-		/// pointer inside stays valid only while the surface lives.
+		/// Copies the surface header into a managed struct; the pixels pointer inside stays valid
+		/// only while the surface lives.
 		/// </summary>
-		public static SDL.SDL_Surface LockSurface(IntPtr surface)
-		{
-			return (SDL.SDL_Surface)Marshal.PtrToStructure(surface, typeof(SDL.SDL_Surface));
-		}
-
 		public static SDL.SDL_Surface GetSurface(IntPtr surface) {
 			return (SDL.SDL_Surface)Marshal.PtrToStructure(surface, typeof(SDL.SDL_Surface));
 		}
@@ -116,14 +111,14 @@ namespace SDL_Helper
 
 		public static void DrawRect(IntPtr prenderer, Rectangle rect, uint clr)
 		{
-			SDL.SDL_Rect r = SDLRect(rect);
+			SDL.SDL_Rect sdlRect = SDLRect(rect);
 			byte b = (byte)(clr & 0x000000FF);
 			byte g = (byte)((clr & 0x0000FF00) >> 8);
-			byte r1 = (byte)((clr & 0x00FF0000) >> 16);
+			byte r = (byte)((clr & 0x00FF0000) >> 16);
 			byte a = (byte)((clr & 0xFF000000) >> 24);
 
-			SDL.SDL_SetRenderDrawColor(prenderer, r1, g, b, a);
-			SDL.SDL_RenderDrawRect(prenderer, ref r);
+			SDL.SDL_SetRenderDrawColor(prenderer, r, g, b, a);
+			SDL.SDL_RenderDrawRect(prenderer, ref sdlRect);
 		}
 
 		/// <summary>
@@ -143,10 +138,9 @@ namespace SDL_Helper
 			// SDL_GetWindowWMInfo requires the version field to be filled in before the call.
 			SDL.SDL_VERSION(out info.version);
 			SDL.SDL_GetWindowWMInfo(win, ref info);
-			IntPtr hwndTemp = info.info.win.window;
 			// Passing 0 as the insert-after handle puts the window at the top of the Z order; the
 			// NOMOVE and NOSIZE flags make the zero coordinates and sizes ignored.
-			SetWindowPos(hwndTemp, 0, 0, 0, 0, 0, SWP_NOREPOSITION | SWP_NOSIZE | SWP_NOMOVE);
+			SetWindowPos(info.info.win.window, 0, 0, 0, 0, 0, SWP_NOREPOSITION | SWP_NOSIZE | SWP_NOMOVE);
 		}
 
 		public static IntPtr GethWnd(IntPtr pwin) {
