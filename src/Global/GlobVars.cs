@@ -169,7 +169,7 @@ namespace Global
 		public static bool IsGearDown()
 		{
 			// Gear counts as down only above 95, so a partly extended gear reads as up.
-			return (Gear_Extension > 95.0) ? true : false;
+			return Gear_Extension > 95.0;
 		}
 		#endregion
 
@@ -206,12 +206,12 @@ namespace Global
 
 		public static bool IsBitSet(byte b, int pos)
 		{
-			return (b & (1 << pos)) == 0 ? false : true;
+			return (b & (1 << pos)) != 0;
 		}
 
 		public static bool IsBitSet(int b, int pos)
 		{
-			return (b & (1 << pos)) == 0 ? false : true;
+			return (b & (1 << pos)) != 0;
 		}
 
 		public static double Logic_lat1 = 0.0;

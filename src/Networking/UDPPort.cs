@@ -128,8 +128,7 @@ namespace Networking
         //sorts out what to do with the datagram...
         private void ProcessDatagram(string datagram)
         {
-            string s = datagram;
-            String[] substrings = s.Split('=');
+            String[] substrings = datagram.Split('=');
             // At least one '=' is needed, so "pipe=command" gives two parts; text with no '=' is
             // ignored.
             if (substrings.GetUpperBound(0) > 0)

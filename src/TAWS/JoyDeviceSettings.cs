@@ -65,7 +65,7 @@ namespace TAWS
                         // or bad text leaves 0, so one bad axis never stops the rest from loading.
                         val = Convert.ToInt32(this.AxisSettings[i].fsuipc_offset, 16);
                     }
-                    catch (Exception ex) { }
+                    catch (Exception) { }
 
                     this.AxisSettings[i].fsuipc_intval = val;
                 }
@@ -80,7 +80,7 @@ namespace TAWS
                     this.BtnSettings = (JoyButtonSettings[])xml.Deserialize(fs);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
         }

@@ -29,8 +29,7 @@ namespace TAWS
             // cannot interrupt the caller. LoopSound and StopSound do not catch and will throw.
             try
             {
-                System.Media.SoundPlayer sp = Sound.sp[soundidx];
-                sp.Play();
+                sp[soundidx].Play();
             }
             catch(Exception)
             {
@@ -39,14 +38,12 @@ namespace TAWS
 
         public static void LoopSound(int soundidx)
         {
-            System.Media.SoundPlayer sp = Sound.sp[soundidx];
-            sp.PlayLooping();
+            sp[soundidx].PlayLooping();
         }
 
         public static void StopSound(int soundidx)
         {
-            System.Media.SoundPlayer sp = Sound.sp[soundidx];
-            sp.Stop();
+            sp[soundidx].Stop();
         }
 
         public static SpeechSynthesizer TTS = new SpeechSynthesizer();
