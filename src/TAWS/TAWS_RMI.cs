@@ -1258,18 +1258,18 @@ namespace TAWS
                 // Bearing is forced to zero so the pixel-to-lat/lon mapping is north-up and
                 // matches the unrotated grid drawn in RenderRELMap.
                 gmap.Bearing = 0f;
-                Rectangle recThumb;
+                Rectangle tile;
                 for (int defID = 0; defID < blocks; defID++)
                 {
-                    recThumb = new Rectangle();
-                    recThumb.X = sx;
-                    recThumb.Y = sy;
+                    tile = new Rectangle();
+                    tile.X = sx;
+                    tile.Y = sy;
                     // Width and Height here hold the far corner's absolute pixel coordinates, not
                     // a size; they are passed straight to FromLocalToLatLng as the second corner.
-                    recThumb.Width = sx + bd;
-                    recThumb.Height = sy + bd;
-                    PointLatLng coord1 = gmap.FromLocalToLatLng(recThumb.X, recThumb.Y);
-                    PointLatLng coord2 = gmap.FromLocalToLatLng(recThumb.Width, recThumb.Height);
+                    tile.Width = sx + bd;
+                    tile.Height = sy + bd;
+                    PointLatLng coord1 = gmap.FromLocalToLatLng(tile.X, tile.Y);
+                    PointLatLng coord2 = gmap.FromLocalToLatLng(tile.Width, tile.Height);
                     // The loop index is cast to a definition ID, so IDs 0..63 must match the
                     // groundtiles slots that SCH_onGroundDataRecvd fills.
                     SCH.RequestGroundInfo((SimConnectEnums.DEFINITIONS)defID, coord1.Lat, coord1.Lng, 0, coord2.Lat, coord2.Lng, 14000);
