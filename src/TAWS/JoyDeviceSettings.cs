@@ -19,30 +19,25 @@ namespace TAWS
         public JoyAxisSettings[] AxisSettings = new JoyAxisSettings[8];
         public JoyButtonSettings[] BtnSettings= new JoyButtonSettings[32];
 
+        /// <summary>
+        /// A write failure is passed on to the caller, so unsaved settings are never taken as saved.
+        /// </summary>
         public void Save(string fname)
         {
-            try
+            using (System.IO.FileStream fs = System.IO.File.Create(fname))
             {
-                using (System.IO.FileStream fs = System.IO.File.Create(fname))
-                {
-                    System.Xml.Serialization.XmlSerializer xml = new System.Xml.Serialization.XmlSerializer(typeof(JoyAxisSettings[]),"");
-                    xml.Serialize(fs, this.AxisSettings);
-                }
-
-                // Buttons go to the companion .btn file only after the axis file is written, so an
-                // axis failure skips the button file too.
-                fname = System.IO.Path.ChangeExtension(fname, ".btn");
-
-                using (System.IO.FileStream fs = System.IO.File.Create(fname))
-                {
-                    System.Xml.Serialization.XmlSerializer xml = new System.Xml.Serialization.XmlSerializer(typeof(JoyButtonSettings[]), "");
-                    xml.Serialize(fs, this.BtnSettings);
-                }
+                System.Xml.Serialization.XmlSerializer xml = new System.Xml.Serialization.XmlSerializer(typeof(JoyAxisSettings[]),"");
+                xml.Serialize(fs, this.AxisSettings);
             }
-            catch(Exception)
+
+            // Buttons go to the companion .btn file only after the axis file is written, so an
+            // axis failure skips the button file too.
+            fname = System.IO.Path.ChangeExtension(fname, ".btn");
+
+            using (System.IO.FileStream fs = System.IO.File.Create(fname))
             {
-                // Passed on, so the caller never takes unsaved settings as saved.
-                throw;
+                System.Xml.Serialization.XmlSerializer xml = new System.Xml.Serialization.XmlSerializer(typeof(JoyButtonSettings[]), "");
+                xml.Serialize(fs, this.BtnSettings);
             }
         }
 
